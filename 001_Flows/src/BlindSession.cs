@@ -1,0 +1,6 @@
+namespace Zenvafen.MobileClient.Session
+{
+    public class BlindSession
+    {
+    }
+}

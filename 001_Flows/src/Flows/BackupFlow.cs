@@ -1,0 +1,7 @@
+namespace Zenvafen.MobileClient.Flows
+{
+    public class BackupFlow
+    {
+        public string QrCodeString;
+    }
+}

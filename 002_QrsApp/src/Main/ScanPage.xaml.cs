@@ -1,0 +1,79 @@
+using DevExpress.XamarinForms.Editors;
+using Qrid.Models.Data;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZXing;
+using ZXing.Net.Mobile.Forms;
+
+namespace QrsApp.Main
+{
+  [XamlCompilation(XamlCompilationOptions.Compile)]
+  public partial class ScanPage : QrsPageBase
+  {
+    public ScanPage() {
+      InitializeComponent();
+    }
+
+    protected override void OnAppearing() {
+      base.OnAppearing();
+      if (!String.IsNullOrWhiteSpace(Context.QrCommandFlow.ManualQrCodeString)) {
+        var result = Context.QrCommandFlow.ManualQrCodeString;
+        Context.QrCommandFlow.ManualQrCodeString = null;
+        Task.Run(() => OnScanResult(result));
+      } else {
+        objScanner.IsScanning = true;
+        var message = "";
+
+        lblTitle.Text = message.Length > 1 ? message : "Scanning...";
+      }
+    }
+
+    protected override void OnDisappearing() {
+      objScanner.IsScanning = false;
+      base.OnDisappearing();
+    }
+
+    public bool NoPreviousPage() {
+      return Navigation.NavigationStack.Count == 1 && Navigation.NavigationStack[0] == this;
+    }
+
+    async void StopScanning_Clicked(System.Object sender, System.EventArgs e) {
+      objScanner.IsScanning = false;
+      App.GotoMainPage();
+    }
+
+    async void ZXingScannerView_OnScanResult(Result result) {
+      await OnScanResult(result.Text);
+    }
+
+    async Task OnScanResult(string result) {
+      var qcmd = QrCommand.Create(result);
+      if (qcmd.IsValidCmd) {
+        await OnScanResult(qcmd);
+      } else {
+        Device.BeginInvokeOnMainThread(() => DisplayAlert("ERROR", "PLEASE TRY AGAIN - non-supported QR CODE - " + qcmd.Error, "OK"));
+      }
+    }
+
+    async Task OnScanResult(QrCommand qrCommand) {
+      objScanner.IsScanning = false;
+      await Context.DownloadRequestAsync(qrCommand);
+
+      if (Context.QrCommandFlow.HasPairing()) {
+        Device.BeginInvokeOnMainThread(() => {
+          App.PreparePairingPage();
+          App.MainPage = App.PairingPage;
+        });
+      } else {
+        Device.BeginInvokeOnMainThread(() => {
+          App.PrepareScanConfirmPage();
+          App.ScanConfirmPage.DownloadCompleted();
+          App.MainPage = App.ScanConfirmPage;
+        });
+      }
+    }
+  }
+}

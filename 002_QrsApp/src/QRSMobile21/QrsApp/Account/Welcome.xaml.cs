@@ -1,0 +1,61 @@
+using System;
+using QrsApp.Services.Settings;
+using Qrid.Shared.Core;
+using Xamarin.Forms;
+
+using Xamarin.Forms.Xaml;
+using QrsApp.Services.Dialog;
+
+namespace QrsApp.Account
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class WelcomePage : QrsScrollPage
+    {
+        public string AppVersion2 => AppVersion;
+
+
+        public WelcomePage()
+        {
+            InitializeComponent();
+        }
+
+        private async void CreateNewAccount_Clicked(object sender, EventArgs e)
+        {
+            App.PrepareNewKeyPages();
+            var rand = CryptoUtils.GetRandomBytesToStringLength(3).ToUpper();
+            string defName = "MasterKey_" + DateTime.Now.ToString("yyyyMMdd") + "_" + rand;
+            App.PasswordPage.SetKeyName(defName);
+            await Navigation.PushAsync(App.PasswordPage, animated: false);
+        }
+
+        private async void UseExistingAccount_Clicked(object sender, EventArgs e)
+        {
+            App.PrepareExistingKeyPages();
+            await Navigation.PushAsync(App.ExBackupScanPage, animated: false);
+        }
+
+        private async void RunTest_Clicked(object sender, EventArgs e)
+        {
+
+        }
+
+        public async void Test_NewUserFlow()
+        {
+            throw new ApplicationException("not implemented");
+        }
+
+
+
+        public bool IsError<T>(Qrid.Models.Http.HttpResponseModel<T> response) where T : Qrid.Proto.BaseData
+        {
+            if (!response.IsSuccess())
+            {
+                DisplayAlert("ERROR", response.Message, "OK");
+                return true;
+            }
+            return false;
+
+        }
+    }
+
+}

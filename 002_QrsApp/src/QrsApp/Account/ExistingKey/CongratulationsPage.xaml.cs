@@ -1,0 +1,26 @@
+using System;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Zenvafen.MobileClient.Service;
+using Xamarin.Essentials;
+
+namespace QrsApp.Account.ExistingKey
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CongratulationsPage : QrsScrollPage
+    {
+        public String MessageText { get; set; }
+
+        public CongratulationsPage ()
+        {
+			InitializeComponent ();
+        }
+
+        async void Continue_Clicked(object sender, EventArgs e)
+        {
+            App.PrepareMainPages();
+            await GoToNewRootAsync(App.MainAppPage);
+        }
+    }
+}

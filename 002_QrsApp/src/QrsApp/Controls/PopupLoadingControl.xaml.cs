@@ -1,0 +1,25 @@
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace QrsApp.Controls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+
+    public partial class PopupLoadingControl : ContentView
+    {
+        public static readonly BindableProperty TitleProperty =
+          BindableProperty.Create("Title", typeof(string), typeof(TitleView), null);
+
+        public string Title
+        {
+            get => (string)GetValue(TitleProperty);
+            set => SetValue(TitleProperty, value);
+        }
+
+        public PopupLoadingControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

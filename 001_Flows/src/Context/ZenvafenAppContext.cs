@@ -6,13 +6,11 @@ namespace Zenvafen.MobileClient.Context
     using Obvino.Models.Data;
     using Obvino.Models.Http;
     using Obvino.Models.KeyData;
-    using Obvino.Models.Manifest;
     using Obvino.Proto;
     using Obvino.Proto.Crypto;
     using Obvino.Proto.Discovery;
     using Obvino.Proto.Zenvafen.Api;
     using Obvino.Shared.Core;
-    using Obvino.Shared.Core.Api;
     using Zenvafen.BlindApi.Client;
     using Obvino.BlindApi.Models.BlindSession;
     using Zenvafen.Discovery.Client;

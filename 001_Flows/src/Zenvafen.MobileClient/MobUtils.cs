@@ -8,7 +8,6 @@ namespace Zenvafen.MobileClient
     using Obvino.Proto.Crypto;
     using Obvino.Proto.Discovery;
     using Obvino.Shared.Core;
-    using Obvino.Shared.Core.Data;
     using Zenvafen.BlindApi.Client;
     using Zenvafen.MobileClient.Data;
     using Zenvafen.MobileClient.Device;

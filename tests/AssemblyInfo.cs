@@ -1,0 +1,2 @@
+// The app and SecureStorage are process-wide: the test classes run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]

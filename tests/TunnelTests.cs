@@ -26,7 +26,7 @@ public class TunnelTests : System.IDisposable
 
     public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -1,4 +1,4 @@
-using Qrid.MobileApi.Models.NewUser;
+using Obvino.MobileApi.Models.NewUser;
 
 namespace QrsApp.Data
 {

@@ -1,6 +1,4 @@
 using System;
-using Qrs.Bitcoin.Api;
-using Qrs.Bitcoin.Orange;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,5 @@
 using DevExpress.XamarinForms.Editors;
-using Qrid.Models.Data;
+using Obvino.Models.Data;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

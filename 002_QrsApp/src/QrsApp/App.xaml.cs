@@ -45,7 +45,7 @@ namespace QrsApp
         
         public NewUserData NewUserData;
 
-        public QrsAppContext QrsAppContext;
+        public ZenvafenAppContext QrsAppContext;
 
         public App()
         {
@@ -53,13 +53,13 @@ namespace QrsApp
             SetTheme();
             InitializeComponent();
 
-            QrsAppContext = new QrsAppContext(new MobileDeviceImpl());
+            QrsAppContext = new ZenvafenAppContext(new MobileDeviceImpl());
             QrsAppContext.Init();
             
             if (QrsAppContext.OrangeKeys == null)
             {
                 PrepareWelcomePage();
-                MainPage = new NavigationPage(WelcomePage);
+                MainPage = NavPage = new NavigationPage(WelcomePage);
             }
             else
             {

@@ -1,10 +1,8 @@
 using System;
-using QrsApp.Services.Settings;
-using Qrid.Shared.Core;
+using Obvino.Shared.Core;
 using Xamarin.Forms;
 
 using Xamarin.Forms.Xaml;
-using QrsApp.Services.Dialog;
 
 namespace QrsApp.Account
 {
@@ -46,7 +44,7 @@ namespace QrsApp.Account
 
 
 
-        public bool IsError<T>(Qrid.Models.Http.HttpResponseModel<T> response) where T : Qrid.Proto.BaseData
+        public bool IsError<T>(Obvino.Models.Http.HttpResponseModel<T> response) where T : Obvino.Proto.ProtoBase
         {
             if (!response.IsSuccess())
             {

@@ -2,7 +2,6 @@ using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Zenvafen.MobileClient.Service;
 using Xamarin.Essentials;
 
 namespace QrsApp.Account.ExistingKey

@@ -1,5 +1,3 @@
-using Obvino.Client;
-using Obvino.Client.Models;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -13,7 +13,7 @@ namespace QrsApp
     {
         public App App { get => ((App)App.Current); }
         public string AppVersion => "v1";
-        public QrsAppContext Context => this.App.QrsAppContext;
+        public ZenvafenAppContext Context => this.App.QrsAppContext;
 
         [Conditional("DEBUG")]
         public void LogDebug(string message)

@@ -56,12 +56,15 @@ namespace Android.Emulator
                 {
                     return;
                 }
-                var left = timeoutMs < 0 ? -1 : (int)Math.Max(0, end - Environment.TickCount64);
+                if (timeoutMs >= 0 && Environment.TickCount64 >= end)
+                {
+                    throw new TimeoutException("Timed out; the screen shows:\n" + Screen());
+                }
                 lock (queue)
                 {
-                    if (queue.Count == 0 && !Monitor.Wait(queue, left))
+                    if (queue.Count == 0)
                     {
-                        throw new TimeoutException("Timed out; the screen shows:\n" + Screen());
+                        Monitor.Wait(queue, 20);
                     }
                 }
             }

@@ -22,14 +22,9 @@ public class AppStartTests
         Assert.Contains("Create New Master Key", phone.Screen());
         Assert.IsType<Xamarin.Forms.NavigationPage>(Xamarin.Forms.Application.Current.MainPage);
 
-        MobUtilsSave();
+        Zenvafen.MobileClient.MobUtils.SaveOrangeKeys(new Zenvafen.MobileClient.Data.OrangeKeys { KeyName = "K1", MasterKeySym = Obvino.Shared.Core.CryptoUtils.GetRandomSymKey() });
         var again = StartPhone(SecureStorage.FilePath);
         Assert.Contains("(camera: scanning)", again.Screen());
-    }
-
-    private static void MobUtilsSave()
-    {
-        Zenvafen.MobileClient.MobUtils.SaveOrangeKeys(new Zenvafen.MobileClient.Data.OrangeKeys { KeyName = "K1", MasterKeySym = Obvino.Shared.Core.CryptoUtils.GetRandomSymKey() });
     }
 
     [Fact]

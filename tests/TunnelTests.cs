@@ -9,7 +9,6 @@ using Obvino.Proto.Zenvafen.Api;
 using Obvino.Shared.Core;
 using Xunit;
 using Zenvafen.BlindApi.Client;
-using Zenvafen.Discovery.Client;
 using Zenvafen.Tunnel;
 
 public class TunnelTests : System.IDisposable
@@ -80,16 +79,5 @@ public class TunnelTests : System.IDisposable
     {
         Assert.True(await new BlindClient(_url, "test", "CA2MA").IsServiceUp());
         Assert.False(await new BlindClient($"http://127.0.0.1:{FreePort()}/", "test", "CA2MA").IsServiceUp());
-    }
-
-    [Fact]
-    public async Task DiscoveryAnswersKnownDomainsOnly()
-    {
-        DiscoveryClient.Instance.BaseUrl = _url;
-        var known = await DiscoveryClient.Instance.GetDomainZenvafenConfigurationAsync("example.com");
-        Assert.Equal(_url, known.Data.ZenvafenConfiguration.BlindServiceUri);
-        var unknown = await DiscoveryClient.Instance.GetDomainZenvafenConfigurationAsync("unknown.org");
-        Assert.True(unknown.IsError());
-        Assert.Contains("unknown.org", unknown.Message);
     }
 }

@@ -3,11 +3,9 @@ using System.Text.RegularExpressions;
 using Obvino.Proto.Crypto;
 using Obvino.Shared.Core;
 using QrsApp;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using Zenvafen.MobileClient;
-using Zenvafen.MobileClient.Data;
 
 // Jobs 2 to 5: the Master Key's account pages, driven on the phone stand-in.
 public class AccountTests
@@ -99,8 +97,7 @@ public class AccountTests
     {
         AppStartTests.StartPhone();
         var key = CryptoUtils.GetRandomSymKey();
-        MobUtils.SaveOrangeKeys(new OrangeKeys { KeyName = "K1", MasterKeySym = key });
-        var phone = AppStartTests.StartPhone(SecureStorage.FilePath);
+        var phone = AppStartTests.RestartWithKey("K1", key);
         phone.WaitFor("(camera: scanning)");
         phone.Tap("Stop Scanning");
         phone.WaitFor("[ K1 ]");

@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using Android.Emulator;
+using Obvino.Proto.Crypto;
+using Obvino.Shared.Core;
 using QrsApp.Controls;
 using QrsApp.Droid;
 using Xamarin.Essentials;
 using Xunit;
+using Zenvafen.MobileClient;
+using Zenvafen.MobileClient.Data;
 
 // Job 1 and job 10: the app as MainActivity starts it on the phone stand-in.
 public class AppStartTests
@@ -15,6 +19,13 @@ public class AppStartTests
         return Phone.Start(typeof(MainActivity));
     }
 
+    // The app starts again over the storage of the phone started last, which now holds a Master Key.
+    internal static Phone RestartWithKey(string keyName, CryptoKey masterKey)
+    {
+        MobUtils.SaveOrangeKeys(new OrangeKeys { KeyName = keyName, MasterKeySym = masterKey });
+        return StartPhone(SecureStorage.FilePath);
+    }
+
     [Fact]
     public void StartsOnWelcomeWithoutAKeyAndOnTheScannerWithOne()
     {
@@ -22,8 +33,7 @@ public class AppStartTests
         Assert.Contains("Create New Master Key", phone.Screen());
         Assert.IsType<Xamarin.Forms.NavigationPage>(Xamarin.Forms.Application.Current.MainPage);
 
-        Zenvafen.MobileClient.MobUtils.SaveOrangeKeys(new Zenvafen.MobileClient.Data.OrangeKeys { KeyName = "K1", MasterKeySym = Obvino.Shared.Core.CryptoUtils.GetRandomSymKey() });
-        var again = StartPhone(SecureStorage.FilePath);
+        var again = RestartWithKey("K1", CryptoUtils.GetRandomSymKey());
         Assert.Contains("(camera: scanning)", again.Screen());
     }
 

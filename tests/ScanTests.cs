@@ -11,12 +11,10 @@ using Obvino.Proto.Zenvafen.Api;
 using Obvino.Shared.Core;
 using QrsApp;
 using QrsApp.Main;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using Zenvafen.BlindApi.Client;
 using Zenvafen.MobileClient;
-using Zenvafen.MobileClient.Data;
 using Zenvafen.Tunnel;
 
 // Jobs 6 to 8: scans of a Client Application's QR code through the tunnel stand-in; the test plays the CA.
@@ -33,9 +31,7 @@ public class ScanTests : IDisposable
         _url = $"http://127.0.0.1:{port}/";
         _server = TunnelServer.Start(port);
         AppStartTests.StartPhone();
-        MobUtils.SaveOrangeKeys(new OrangeKeys { KeyName = "Kek1", MasterKeySym = _masterKey });
-        MobUtils.LoadOrGenerateDeviceKeyItem();
-        _phone = AppStartTests.StartPhone(SecureStorage.FilePath);
+        _phone = AppStartTests.RestartWithKey("Kek1", _masterKey);
         _phone.WaitFor("(camera: scanning)");
     }
 

@@ -68,6 +68,15 @@ public class ScanTests : IDisposable
         ca.ReceiverAsym = new AsymKeyItem(pairing.PubKey);
     }
 
+    private BlindClient ScanAndPairNewCa()
+    {
+        var ca = NewCa(pairedBefore: false);
+        Ca(() => ca.EncryptSendTypedMessage(TypedMessage.Create(BlindMessageType.PAIRING_REQUESTED_CA, new StringObject())));
+        _phone.Scan(ca.GetQrString("wrapkey"));
+        Pair(ca);
+        return ca;
+    }
+
     private void OpenDebugActions()
     {
         _phone.Tap("Stop Scanning");
@@ -79,10 +88,7 @@ public class ScanTests : IDisposable
     [Fact]
     public void PairsWrapsAKeyAndUnwrapsItWithoutPairingAgain()
     {
-        var ca = NewCa(pairedBefore: false);
-        Ca(() => ca.EncryptSendTypedMessage(TypedMessage.Create(BlindMessageType.PAIRING_REQUESTED_CA, new StringObject())));
-        _phone.Scan(ca.GetQrString("wrapkey"));
-        Pair(ca);
+        var ca = ScanAndPairNewCa();
         var dek = CryptoUtils.GetRandomSymKey();
         Ca(() => ca.EncryptSend(new WrapKeyRequest { UnwrappedKey = dek, AssociatedData = FileData() }));
         _phone.Tap("Continue");
@@ -151,6 +157,26 @@ public class ScanTests : IDisposable
         _phone.Tap("Scan");
         _phone.Scan(nowhere.GetQrString("wrapkey"));
         _phone.WaitFor("Server Error");
+        _phone.Answer(true);
+        _phone.WaitFor("Loaded Keys:");
+
+        var noData = NewCa(pairedBefore: true);
+        Ca(() => noData.EncryptSend(new WrapKeyRequest { UnwrappedKey = CryptoUtils.GetRandomSymKey() }));
+        _phone.Tap("Scan");
+        _phone.Scan(noData.GetQrString("wrapkey"));
+        _phone.WaitFor("-- ERROR --");
+        _phone.Answer(true);
+        _phone.WaitFor("Loaded Keys:");
+    }
+
+    [Fact]
+    public void ARequestThatFailsToLoadAfterPairingShowsItsError()
+    {
+        var ca = ScanAndPairNewCa();
+        Ca(() => ca.EncryptSend(new WrapKeyRequest { UnwrappedKey = CryptoUtils.GetRandomSymKey() }));
+        _phone.Tap("Continue");
+        _phone.WaitFor("-- ERROR --");
+        Assert.DoesNotContain("(loading...)", _phone.Screen());
         _phone.Answer(true);
         _phone.WaitFor("Loaded Keys:");
     }

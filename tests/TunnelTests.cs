@@ -59,7 +59,18 @@ public class TunnelTests : System.IDisposable
         Assert.True((await phone.EncryptSend(new UnwrapKeyResponse { UnwrappedKey = dek })).IsSuccess());
         var answer = (await caRequest).Data;
         Assert.Equal(dek.Key, answer.TypedMessage.Create<UnwrapKeyResponse>().UnwrappedKey.Key);
-        Assert.Equal((2, 5, 4), (ca.MessageNumber, ca.ExpectedResponseNumber, phone.MessageNumber));
+        Assert.Equal((2, 5, 4, 3), (ca.MessageNumber, ca.ExpectedResponseNumber, phone.MessageNumber, phone.ExpectedResponseNumber));
+    }
+
+    [Fact]
+    public void ASymmetricOnlySwitchRequestGivesTheRequestedKeyId()
+    {
+        var ca = new BlindClient(_url, "test", "CA2MA");
+        ca.InitClientApplication();
+        var request = ca.DoubleEncryptTypedMessage(TypedMessage.Create(BlindMessageType.SWITCH_PUBKEY_REQUESTED, StringObject.CreateWithString("key-1")), ca.SessionKey, null);
+        var msg = ca.DoubleDecrypt(request);
+        Assert.True(msg.IsSwitchRequested);
+        Assert.Equal("key-1", msg.GetSwitchPubKeyRequest());
     }
 
     [Fact]

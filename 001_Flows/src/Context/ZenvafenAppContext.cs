@@ -272,7 +272,13 @@ namespace Zenvafen.MobileClient.Context
             var pairingRequest = PairingRequest.Create(DeviceKeyItem.PubKey, DeviceKeyItem.KeyHashId, code);
 
             var encryptMessage = TypedMessage.Create(BlindMessageType.PAIRING_REQUESTED_MA, pairingRequest);
-            await BlindClient.EncryptSendTypedMessage(encryptMessage);
+            var sendResponse = await BlindClient.EncryptSendTypedMessage(encryptMessage);
+            if (sendResponse.IsError())
+            {
+                QrCommandFlow.ErrorMessage = @"Server Error - " + sendResponse.Message;
+                return;
+            }
+
             // After this, we have to wait for CA user to approve pairing, meanwhile polling
 
             QrCommandFlow.PairingRequest = pairingRequest;

@@ -54,13 +54,22 @@ namespace QrsApp.Main
       if (qcmd.IsValidCmd) {
         await OnScanResult(qcmd);
       } else {
-        Device.BeginInvokeOnMainThread(() => DisplayAlert("ERROR", "PLEASE TRY AGAIN - non-supported QR CODE - " + qcmd.Error, "OK"));
+        Device.BeginInvokeOnMainThread(async () => {
+          var scanning = objScanner.IsScanning;
+          objScanner.IsScanning = false;
+          await DisplayAlert("ERROR", "PLEASE TRY AGAIN - non-supported QR CODE - " + qcmd.Error, "OK");
+          objScanner.IsScanning = scanning;
+        });
       }
     }
 
     async Task OnScanResult(QrCommand qrCommand) {
-      objScanner.IsScanning = false;
-      await Context.DownloadRequestAsync(qrCommand);
+      Device.BeginInvokeOnMainThread(() => objScanner.IsScanning = false);
+      try {
+        await Context.DownloadRequestAsync(qrCommand);
+      } catch (Exception ex) {
+        Context.QrCommandFlow.ErrorMessage = ex.Message;
+      }
 
       if (Context.QrCommandFlow.HasPairing()) {
         Device.BeginInvokeOnMainThread(() => {

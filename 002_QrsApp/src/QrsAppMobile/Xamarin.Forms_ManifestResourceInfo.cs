@@ -25,10 +25,14 @@ namespace QrsApp.Main {
             Context.QrCommandFlow.ClearRequest();
             Context.BlindClient.DoNotResetMessageNumbers = true;
             IsLoading = true;
-            await System.Threading.Tasks.Task.Run(async () => {
-                await Context.DownloadRequestAsync(Context.QrCommandFlow.QrCommand);
-                return;
-            });
+            try {
+                await System.Threading.Tasks.Task.Run(async () => {
+                    await Context.DownloadRequestAsync(Context.QrCommandFlow.QrCommand);
+                    return;
+                });
+            } catch (Exception ex) {
+                Context.QrCommandFlow.ErrorMessage = ex.Message;
+            }
             IsLoading = false;
             App.PrepareScanConfirmPage();
             App.ScanConfirmPage.DownloadCompleted();

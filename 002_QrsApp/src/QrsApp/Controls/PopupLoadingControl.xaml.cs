@@ -9,7 +9,7 @@ namespace QrsApp.Controls
     public partial class PopupLoadingControl : ContentView
     {
         public static readonly BindableProperty TitleProperty =
-          BindableProperty.Create("Title", typeof(string), typeof(TitleView), null);
+          BindableProperty.Create("Title", typeof(string), typeof(PopupLoadingControl), null);
 
         public string Title
         {

@@ -334,7 +334,7 @@ namespace Zenvafen.BlindApi.Client
                 return ErrorResponse<MessageSendPollResponse>($"Unexpected MessageNumber in response ({result.Data.MessageNumber}) while expecting something >= ({ExpectedResponseNumber})");
             }
 
-            ExpectedResponseNumber = result.Data.MessageNumber + 1;
+            ExpectedResponseNumber = Math.Max(ExpectedResponseNumber, result.Data.MessageNumber + 1);
 
             return result;
         }

@@ -99,7 +99,7 @@ namespace Zenvafen.BlindApi.Client
 
         public string GetSwitchPubKeyRequest()
         {
-            return Obvino.Proto.StringObject.Create(TypedMessageAsym.MessageBytes).Value;
+            return Obvino.Proto.StringObject.Create(TypedMessage.MessageBytes).Value;
         }
     }
 }

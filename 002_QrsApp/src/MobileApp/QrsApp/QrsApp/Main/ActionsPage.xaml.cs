@@ -34,7 +34,7 @@ namespace QrsApp.Main
             App.PrepareCreateBackupPages();
             if (App.CbBackupPasswordPage.Parent != null)
             {
-                await DisplayPromptAsync("Error", $"CbBackupPasswordPage already has parent: {App.CbBackupPasswordPage.Parent}");
+                await DisplayAlert("Error", $"CbBackupPasswordPage already has parent: {App.CbBackupPasswordPage.Parent}", "OK");
                 return;
             }
             App.CbBackupPasswordPage.SetKeyName(Context.OrangeKeys.KeyName);

@@ -180,10 +180,17 @@ namespace Zenvafen.MobileClient.Context
         public async Task DownloadRequestAsync(QrCommand qrCommand)
         {
             QrCommandFlow.Init(qrCommand);
-            await PayloadOrPairing();
-            if (QrCommandFlow.HasPayload())
+            try
             {
-                QrCommandFlow.ParsePayload(this.OrangeKeys.KeyName);
+                await PayloadOrPairing();
+                if (QrCommandFlow.HasPayload())
+                {
+                    QrCommandFlow.ParsePayload(this.OrangeKeys.KeyName);
+                }
+            }
+            catch (Exception ex)
+            {
+                QrCommandFlow.ErrorMessage = ex.Message;
             }
         }
 

@@ -65,11 +65,7 @@ namespace QrsApp.Main
 
     async Task OnScanResult(QrCommand qrCommand) {
       Device.BeginInvokeOnMainThread(() => objScanner.IsScanning = false);
-      try {
-        await Context.DownloadRequestAsync(qrCommand);
-      } catch (Exception ex) {
-        Context.QrCommandFlow.ErrorMessage = ex.Message;
-      }
+      await Context.DownloadRequestAsync(qrCommand);
 
       if (Context.QrCommandFlow.HasPairing()) {
         Device.BeginInvokeOnMainThread(() => {

@@ -25,14 +25,10 @@ namespace QrsApp.Main {
             Context.QrCommandFlow.ClearRequest();
             Context.BlindClient.DoNotResetMessageNumbers = true;
             IsLoading = true;
-            try {
-                await System.Threading.Tasks.Task.Run(async () => {
-                    await Context.DownloadRequestAsync(Context.QrCommandFlow.QrCommand);
-                    return;
-                });
-            } catch (Exception ex) {
-                Context.QrCommandFlow.ErrorMessage = ex.Message;
-            }
+            await System.Threading.Tasks.Task.Run(async () => {
+                await Context.DownloadRequestAsync(Context.QrCommandFlow.QrCommand);
+                return;
+            });
             IsLoading = false;
             App.PrepareScanConfirmPage();
             App.ScanConfirmPage.DownloadCompleted();

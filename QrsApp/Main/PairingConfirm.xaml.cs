@@ -42,17 +42,4 @@ namespace QrsApp.Main {
         public void HideButtons() {
         }
     }
-
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PairingPage : QrsScrollPage {
-        public PairingPage() {
-            InitializeComponent();
-        }
-        async void Continue_Clicked(object sender, EventArgs e) {
-            this.App.MainPage = this.App.PairingConfirmPage;
-        }
-        async void Cancel_Clicked(object sender, EventArgs e) {
-            this.App.GotoMainPage();
-        }
-    }
 }

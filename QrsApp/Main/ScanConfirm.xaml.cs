@@ -77,11 +77,11 @@ namespace QrsApp.Main
 
                     break;
                 case "unwrapkey":
-                    var unwrapKeyRequest = Context.UnwrapKey();
-                    var unwrapKeyResponse = await Context.QrCommandSendResponseAsync(unwrapKeyRequest);
-                    if (!unwrapKeyResponse.IsSuccess())
+                    var unwrapKeyResponse = Context.UnwrapKey();
+                    var unwrapKeyInitResponse = await Context.QrCommandSendResponseAsync(unwrapKeyResponse);
+                    if (!unwrapKeyInitResponse.IsSuccess())
                     {
-                        ShowError(unwrapKeyResponse.Message);
+                        ShowError(unwrapKeyInitResponse.Message);
                         return;
                     }
 

@@ -73,10 +73,10 @@ namespace Zenvafen.MobileClient.Context
             return InitDomain(config.Data.ZenvafenConfiguration) ? SuccessStringResponse() : ErrorStringResponse(@"Domain '" + domain + @"' supports ZENVAFEN protocols but ZENVAFEN client initialization has failed");
         }
 
-        public bool InitDomain(ZenvafenConfiguration obvinoConfig)
+        public bool InitDomain(ZenvafenConfiguration config)
         {
             this.Reset();
-            this.Config = obvinoConfig;
+            this.Config = config;
             this.BlindClient = new BlindClient("MA2CA");
             this.BlindClient.BaseUrl = this.Config.BlindServiceUri;
             return true;
@@ -90,10 +90,10 @@ namespace Zenvafen.MobileClient.Context
             BlindClient = null;
         }
 
-        public string GetQrCodeString(PasswordEncryptedBytes encryptedKey, string KeyName)
+        public string GetQrCodeString(PasswordEncryptedBytes encryptedKey, string keyName)
         {
             var backup = new QrBackupImage();
-            backup.Name = KeyName;
+            backup.Name = keyName;
             backup.Key = encryptedKey.GetBase64String();
             return backup.ToQrString();
         }
@@ -166,7 +166,6 @@ namespace Zenvafen.MobileClient.Context
         public async Task<bool> NewMasterKeyAsync(string password, string keyName)
         {
             NewUserFlow.MasterKeySym = CryptoUtils.GetRandomSymKey();
-            var passwordKey = CryptoUtils.GetRandomSymKey();
             NewUserFlow.PasswordEncryptedMasterKey = CryptoUtils.PasswordEncryptCryptoKey(NewUserFlow.MasterKeySym, password);
             NewUserFlow.KeyName = keyName;
 
@@ -218,14 +217,14 @@ namespace Zenvafen.MobileClient.Context
         {
             QrCommandFlow.ErrorMessage = string.Empty;
             BlindClient.InitMobileApplication(QrCommandFlow.QrCommand, DeviceKeyItem);
-            var pollReponse = await BlindClient.PollDecrypt(2000); // quick-poll
-            if (pollReponse.IsError())
+            var pollResponse = await BlindClient.PollDecrypt(2000); // quick-poll
+            if (pollResponse.IsError())
             {
-                QrCommandFlow.ErrorMessage = @"Server Error - " + pollReponse.Message;
+                QrCommandFlow.ErrorMessage = @"Server Error - " + pollResponse.Message;
                 return;
             }
 
-            var msg = pollReponse.Data;
+            var msg = pollResponse.Data;
             if (msg.IsPayload)
             {
                 QrCommandFlow.Payload = msg.TypedMessage;
@@ -236,14 +235,14 @@ namespace Zenvafen.MobileClient.Context
             {
                 // Try to switch - User must have already logged in with this device, and approved an account creation
                 var switchMessage = TypedMessage.Create(BlindMessageType.SWITCH_PUBKEY_REQUESTED, StringObject.CreateWithString(DeviceKeyItem.KeyHashId));
-                var switch2Reponse = await BlindClient.EncryptSendPollDecryptTypedMessage(switchMessage, 60000); // poll longer
-                if (switch2Reponse.IsError())
+                var switchResponse = await BlindClient.EncryptSendPollDecryptTypedMessage(switchMessage, 60000); // poll longer
+                if (switchResponse.IsError())
                 {
-                    QrCommandFlow.ErrorMessage = @"Server Error - " + switch2Reponse.Message;
+                    QrCommandFlow.ErrorMessage = @"Server Error - " + switchResponse.Message;
                     return;
                 }
 
-                var msg2 = switch2Reponse.Data;
+                var msg2 = switchResponse.Data;
                 if (msg2.IsPayload)
                 {
                     QrCommandFlow.Payload = msg2.TypedMessage;
@@ -257,7 +256,7 @@ namespace Zenvafen.MobileClient.Context
                     return;
                 }
 
-                QrCommandFlow.ErrorMessage = @"Unexpected - " + switch2Reponse.Message;
+                QrCommandFlow.ErrorMessage = @"Unexpected - " + switchResponse.Message;
                 return;
             }
 

@@ -158,8 +158,7 @@ namespace Zenvafen.BlindApi.Client
         {
             var enc = DoubleEncryptPayload(request).GetBase64String();
 
-            var result = await MessageSend(enc);
-            return result;
+            return await MessageSend(enc);
         }
 
 
@@ -167,8 +166,7 @@ namespace Zenvafen.BlindApi.Client
         {
             var enc = DoubleEncryptTypedMessage(request).GetBase64String();
 
-            var result = await MessageSend(enc);
-            return result;
+            return await MessageSend(enc);
         }
 
         public async Task<HttpResponseModel<MsgHelper>> PollDecrypt(int timeoutMs)
@@ -285,23 +283,18 @@ namespace Zenvafen.BlindApi.Client
                 ExpectedNumber = expectedNumber
             };
 
-            var result = await HttpPostAsync<MessagePollResponse>("api/ZenvafenTunnel/MessagePoll", req, _pollingClient);
-            result.IsSuccess();
-
-            return result;
+            return await HttpPostAsync<MessagePollResponse>("api/ZenvafenTunnel/MessagePoll", req, _pollingClient);
         }
 
 
         public async Task<HttpResponseModel<MessageSendPollResponse>> MessagePoll(int timeoutMs = 120000)
         {
-            var result = await MessageSendPoll(null, timeoutMs);
-            return result;
+            return await MessageSendPoll(null, timeoutMs);
         }
 
         public async Task<HttpResponseModel<MessageSendPollResponse>> MessageSend(string message)
         {
-            var result = await MessageSendPoll(message, -1);
-            return result;
+            return await MessageSendPoll(message, -1);
         }
 
         public async Task<bool> IsServiceUp()

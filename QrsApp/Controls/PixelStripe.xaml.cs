@@ -26,7 +26,7 @@ namespace QrsApp.Controls
             {
                 BoxView boxView = new BoxView();
 
-                absoluteLayout.Children.Add(boxView, new Rectangle((double)(x * PixelSize), (double)(rowNumber * PixelSize), PixelSize, PixelSize), AbsoluteLayoutFlags.None);
+                absoluteLayout.Children.Add(boxView, new Rectangle(x * PixelSize, rowNumber * PixelSize, PixelSize, PixelSize), AbsoluteLayoutFlags.None);
 
                 if (array[x] == '1')
                 {

@@ -25,9 +25,7 @@ namespace QrsApp.Main
         Task.Run(() => OnScanResult(result));
       } else {
         objScanner.IsScanning = true;
-        var message = "";
-
-        lblTitle.Text = message.Length > 1 ? message : "Scanning...";
+        lblTitle.Text = "Scanning...";
       }
     }
 
@@ -40,7 +38,7 @@ namespace QrsApp.Main
       return Navigation.NavigationStack.Count == 1 && Navigation.NavigationStack[0] == this;
     }
 
-    async void StopScanning_Clicked(System.Object sender, System.EventArgs e) {
+    async void StopScanning_Clicked(object sender, EventArgs e) {
       objScanner.IsScanning = false;
       App.GotoMainPage();
     }

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 using Xunit;
 using Zenvafen.MobileClient;
 
-// Jobs 2 to 5: the Master Key's account pages, driven on the phone stand-in.
+// The Master Key's account pages, driven on the phone stand-in.
 public class AccountTests
 {
     private static App App => (App)Application.Current;

@@ -10,7 +10,7 @@ using Xunit;
 using Zenvafen.MobileClient;
 using Zenvafen.MobileClient.Data;
 
-// Job 1 and job 10: the app as MainActivity starts it on the phone stand-in.
+// The app as MainActivity starts it on the phone stand-in.
 public class AppStartTests
 {
     internal static Phone StartPhone(string storage = null)

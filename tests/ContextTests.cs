@@ -15,7 +15,7 @@ using Zenvafen.MobileClient;
 using Zenvafen.MobileClient.Context;
 using Zenvafen.Tunnel;
 
-// Job 9: the context and utility calls of Zenvafen.MobileClient, through ZenvafenAppContext over the app's MobileDeviceImpl.
+// The context and utility calls of Zenvafen.MobileClient, through ZenvafenAppContext over the app's MobileDeviceImpl.
 public class ContextTests
 {
     private readonly ZenvafenAppContext _context;

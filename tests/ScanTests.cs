@@ -17,7 +17,7 @@ using Zenvafen.BlindApi.Client;
 using Zenvafen.MobileClient;
 using Zenvafen.Tunnel;
 
-// Jobs 6 to 8: scans of a Client Application's QR code through the tunnel stand-in; the test plays the CA.
+// Scans of a Client Application's QR code through the tunnel stand-in; the test plays the CA.
 public class ScanTests : IDisposable
 {
     private readonly string _url;
